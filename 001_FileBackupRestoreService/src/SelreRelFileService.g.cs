@@ -1,0 +1,111 @@
+using System;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.Net.Sockets;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.ServiceProcess;
+using System.Threading;
+using System.Xml;
+
+namespace FileBackupRestoreService
+{
+    internal static class Program
+    {
+        private static void Main()
+        {
+            ServiceBase[] array = new ServiceBase[] {
+                new SelreRelFileService()
+            };
+            ServiceBase.Run(array);
+        }
+    }
+
+    public class SelreRelFileService : ServiceBase
+    {
+        private IContainer components;
+
+        private int serverSocketPort = 8888;
+
+        private string mRootPath = "";
+
+        private TcpListener server;
+
+        private Thread serverThread;
+
+        private string FILESERVICE_CONFIG_FILE_PATH = "C:\\SelreRel\\GarveTra\\ValriNix.cfg";
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            ServiceName = "SelreRelFileService";
+        }
+
+        public SelreRelFileService()
+        {
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            startServer();
+        }
+
+        private void startServer()
+        {
+            try
+            {
+                readConfigFile();
+                server = new TcpListener(serverSocketPort);
+                serverThread = new Thread(startAcceptClient);
+                serverThread.Start();
+            }
+            catch (Exception ex)
+            {
+                string _ = ex.Message;
+            }
+        }
+
+        private void startAcceptClient()
+        {
+            try
+            {
+                server.Start();
+                while (true)
+                {
+                    new BackupTask(server.AcceptTcpClient(), mRootPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                string _ = ex.Message;
+            }
+        }
+
+        private void readConfigFile()
+        {
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.Load(FILESERVICE_CONFIG_FILE_PATH);
+                foreach (XmlNode elementsByTagName in doc.GetElementsByTagName("values"))
+                {
+                    mRootPath = elementsByTagName.Attributes["RootPath"].Value;
+                    serverSocketPort = int.Parse(elementsByTagName.Attributes["PortNo"].Value);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
