@@ -202,10 +202,10 @@ namespace FileBackupRestoreService
 		}
 		private string pathUnderRoot(string name)
 		{
-			string	root	= Path.GetFullPath(mRootPathDir + "\\").TrimEnd('\\') + "\\";
-			string	path	= mRootPathDir + "\\" + name;
+			string	root	= Path.GetFullPath(mRootPathDir + Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			string	path	= mRootPathDir + Path.DirectorySeparatorChar + name;
 			string	full	= Path.GetFullPath(path);
-			if(!full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || full.TrimEnd('\\').Length < root.Length)
+			if(!full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || full.TrimEnd(Path.DirectorySeparatorChar).Length < root.Length)
 				throw new UnauthorizedAccessException("Path is outside the root folder.");
 			return path;
 		}

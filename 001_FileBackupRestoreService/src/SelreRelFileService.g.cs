@@ -52,6 +52,7 @@ namespace FileBackupRestoreService
 
         public SelreRelFileService()
         {
+            InitializeComponent();
         }
 
         protected override void OnStart(string[] args)
