@@ -120,10 +120,10 @@ namespace FileBackupRestoreService
 		}
 		private string	pathUnderRoot(string rootDir, string name)
 		{
-			string	root	= Path.GetFullPath(rootDir + "\\").TrimEnd('\\') + "\\";
-			string	path	= rootDir + "\\" + name;
+			string	root	= Path.GetFullPath(rootDir + Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			string	path	= rootDir + Path.DirectorySeparatorChar + name;
 			string	full	= Path.GetFullPath(path);
-			if(!full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || full.TrimEnd('\\').Length < root.Length)
+			if(!full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || full.TrimEnd(Path.DirectorySeparatorChar).Length < root.Length)
 				throw new UnauthorizedAccessException("Path is outside the root folder.");
 			return path;
 		}
@@ -201,11 +201,12 @@ namespace FileBackupRestoreService
 						if(bSuccess == true)
 						{
 							byte[]	mBuffer							= new byte[5120];
+							int		nread;
 							
 							//SelrerelDir File을 5120씩 떼어내어 buff 보낸다.
-							while(br.Read(mBuffer, 0,  mBuffer.Length) > 0)
+							while((nread = br.Read(mBuffer, 0,  mBuffer.Length)) > 0)
 							{
-								NWSend(mBuffer);
+								NWSend(mBuffer.Take(nread).ToArray());
 							}
 							byte[]			recvBuffer	= NWReceive();
 							string[]		mArrCMDS	= parseRecvBuff(recvBuffer);
