@@ -67,6 +67,7 @@ namespace FileBackupRestoreService
                 readConfigFile();
                 server = new TcpListener(serverSocketPort);
                 serverThread = new Thread(startAcceptClient);
+                serverThread.IsBackground = true;
                 serverThread.Start();
             }
             catch (Exception ex)
