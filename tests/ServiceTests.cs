@@ -29,6 +29,24 @@ namespace FileBackupRestore.Tests
             return dir;
         }
 
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
+        public static NetworkStream Connect(int port)
+        {
+            for (int i = 0; ; i++)
+            {
+                try { return new TcpClient("127.0.0.1", port).GetStream(); }
+                catch (SocketException) { if (i == 50) throw; Thread.Sleep(100); }
+            }
+        }
+
         public static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
@@ -49,25 +67,19 @@ namespace FileBackupRestore.Tests
         int port;
 
         // Writes the settings file and starts the service as mono-service does, through OnStart.
-        void StartService()
+        // rootSuffix is written after the root folder in the settings file (a trailing separator).
+        void StartService(string rootSuffix = "")
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            port = Run.FreePort();
             root = Path.Combine(Run.Folder(), "bk");
-            Run.Folder(root, port);
+            Run.Folder(root + rootSuffix, port);
             Directory.CreateDirectory(root);
             Run.Call(new SelreRelFileService(), "OnStart", new object[] { new string[0] });
         }
 
         NetworkStream Connect()
         {
-            for (int i = 0; ; i++)
-            {
-                try { return new TcpClient("127.0.0.1", port).GetStream(); }
-                catch (SocketException) { if (i == 50) throw; Thread.Sleep(100); }
-            }
+            return Run.Connect(port);
         }
 
         static void Send(NetworkStream s, string cmd)
@@ -169,10 +181,15 @@ namespace FileBackupRestore.Tests
             Assert.False(File.Exists(Path.Combine(root, "..", "outside")) || Directory.Exists(Path.Combine(root, "..", "outside")));
         }
 
-        [Fact]
-        public void Restore_SendsTheSelectedBackupWhole()
+        // Also with a separator after the root folder in the settings file. A file the client
+        // refuses fails the restore, even when later files go through.
+        [Theory]
+        [InlineData("", false)]
+        [InlineData("/", false)]
+        [InlineData("", true)]
+        public void Restore_SendsTheSelectedBackupWhole(string rootSuffix, bool refuseFirstFile)
         {
-            StartService();
+            StartService(rootSuffix);
             string source = MakeTree(Path.Combine(Run.Folder(), "HLProj"));
             string backup = Path.GetFileName(Backup(source));
             string target = Run.Folder();
@@ -183,9 +200,17 @@ namespace FileBackupRestore.Tests
             Assert.Equal(new[] { "CMD_LIST_DIR", backup }, new[] { list[1], list[2] });
             Send(s, "CMD_SELECT_DIR+++" + backup);
             Assert.Equal("CMD_SUCCESS", Receive(s)[1]);
-            for (string[] cmd = Receive(s); cmd[1] != "CMD_RESTORE_COMPLETE"; cmd = Receive(s))
+            string[] cmd;
+            bool refuse = refuseFirstFile;
+            for (cmd = Receive(s); cmd[1] != "CMD_RESTORE_COMPLETE" && cmd[1] != "CMD_FAILED"; cmd = Receive(s))
             {
                 string path = Path.Combine(target, cmd[2].TrimStart('/'));
+                if (refuse && cmd[1] == "CMD_CREATE_FILE")
+                {
+                    Send(s, "CMD_FAILED");
+                    refuse = false;
+                    continue;
+                }
                 Send(s, "CMD_SUCCESS");
                 if (cmd[1] == "CMD_CREATE_DIRECTORY")
                     Directory.CreateDirectory(path);
@@ -196,8 +221,10 @@ namespace FileBackupRestore.Tests
                     Send(s, "CMD_CLOSE_FILE");
                 }
             }
+            Assert.Equal(refuseFirstFile ? "CMD_FAILED" : "CMD_RESTORE_COMPLETE", cmd[1]);
             Assert.Equal(0, s.Read(new byte[1], 0, 1));
-            AssertSameTree(source, target);
+            if (!refuseFirstFile)
+                AssertSameTree(source, target);
         }
 
         [Theory]

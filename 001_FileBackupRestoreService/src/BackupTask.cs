@@ -104,6 +104,7 @@ namespace FileBackupRestoreService
 			catch(System.Exception ex)
 			{
 				string	strMsg	= ex.Message;
+				recvBuff		= null;
 			}
 			return recvBuff;
 		}
@@ -232,8 +233,8 @@ namespace FileBackupRestoreService
 			try
 			{
 				string				filePath			= pathUnderRoot(fileName);
-				FileStream			mFileStream			= System.IO.File.Create(filePath);
 				int					fileLength			= Convert.ToInt32(length);
+				FileStream			mFileStream			= System.IO.File.Create(filePath);
 				BinaryWriter		mFileStreamWriter	= new BinaryWriter(mFileStream);
 				
 				byte[]				sendBuffer			= prepareCmd(CMD_SUCCESS);
@@ -274,7 +275,8 @@ namespace FileBackupRestoreService
 			}
 			catch (Exception )
 			{
-				NWSend(prepareCmd(CMD_CLOSE_FILE));
+				bw.Close();
+				NWSend(System.Text.Encoding.UTF8.GetBytes(CMD_FAILED));
 			}
 		}
 		private void waitApp()

@@ -145,7 +145,7 @@ namespace FileBackupRestoreService
                     foreach(DirectoryInfo sDir in sourceDirs)
                     {
 						mTotalFoldersAndFilesInSelrerel.Add(sDir.FullName, CMD_ISDIRECTORY);
-						iterateSelrerelDirectory(sDir);
+						operationResult		&= iterateSelrerelDirectory(sDir);
                     }
                 }
             }
@@ -192,7 +192,7 @@ namespace FileBackupRestoreService
 				{
 					key							= (string) dictionaryEntry.Key;
 					value						= (string) dictionaryEntry.Value;
-					if(value == CMD_ISFILE)
+					if(value == CMD_ISFILE && bSuccess == true)
 					{
 						BinaryReader	br	= new BinaryReader(File.Open(key, FileMode.Open), Encoding.UTF8);
 						
@@ -213,6 +213,7 @@ namespace FileBackupRestoreService
 							if(mArrCMDS[1].Equals(CMD_CLOSE_FILE))
 								br.Close();
 						}
+						br.Close();
 					}
 				}
             }
@@ -227,7 +228,7 @@ namespace FileBackupRestoreService
 		{
 			string	createHlDir	= null;
 
-			createHlDir			= totalPath.Replace(mRestoreDir, "");
+			createHlDir			= totalPath.Replace(Path.GetFullPath(mRestoreDir), "");
 			return createHlDir;
 		}
 		private bool	NWMakeDirectory(string strPath)

@@ -73,6 +73,7 @@ namespace FileBackupRestoreService
             catch (Exception ex)
             {
                 string _ = ex.Message;
+                throw;
             }
         }
 
@@ -89,6 +90,8 @@ namespace FileBackupRestoreService
             catch (Exception ex)
             {
                 string _ = ex.Message;
+                server.Stop();
+                Stop();
             }
         }
 
