@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using FileBackupRestoreConfiguration;
 using FileBackupRestoreService;
 using Xunit;
@@ -40,6 +43,34 @@ namespace FileBackupRestore.Tests
             Run.Call(service, "readConfigFile");
             Assert.Equal("/srv/new", Run.Field(service, "mRootPath"));
             Assert.Equal(9124, Run.Field(service, "serverSocketPort"));
+        }
+
+        // Apply's restart of the running service RenteTo, as mono-service runs it.
+        [Fact]
+        public void Apply_RestartsTheRunningServiceOnTheNewPort()
+        {
+            int newPort = Run.FreePort();
+            Run.Folder(Path.GetTempPath(), Run.FreePort());
+            Process.Start("mono-service", "-l:RenteTo.lock \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileBackupRestoreService.exe") + "\"").WaitForExit();
+            try
+            {
+                using (FileBackupRestoreConfigDlg dlg = new FileBackupRestoreConfigDlg())
+                {
+                    Run.Connect(int.Parse(dlg.Controls["txtBoxIntPort"].Text)).Close();
+                    dlg.Controls["txtBoxIntPort"].Text = newPort.ToString();
+                    Assert.True((bool)Run.Call(dlg, "validateControls"));
+                    Run.Call(dlg, "saveSettings2ConfigXMLFile");
+                    Thread restart = new Thread(() => Run.Call(dlg, "startService")) { IsBackground = true };
+                    restart.Start();
+                    Assert.True(restart.Join(TimeSpan.FromSeconds(60)), "the restart did not end");
+                }
+                Assert.True(Run.Connect(newPort).CanWrite);
+            }
+            finally
+            {
+                if (File.Exists("RenteTo.lock"))
+                    Process.Start("kill", File.ReadAllText("RenteTo.lock")).WaitForExit();
+            }
         }
     }
 }

@@ -196,16 +196,18 @@ namespace FileBackupRestoreConfiguration
                         || (myServiceController.Status.Equals(ServiceControllerStatus.StartPending)))
                 {
                     myServiceController.Stop();
+                    myServiceController.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 }
                 myServiceController.Start();
-                // There is no timeout here, so this call blocks until the service reports Running.
-                myServiceController.WaitForStatus(ServiceControllerStatus.Running);
+                // A service that does not report Running in time ends the wait with an exception.
+                myServiceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
             }
             catch (Exception serviceException)
             {
-                // Any failure to stop or start is caught here, so Apply still goes on to close and
-                // exit.
+                // Any failure to stop or start is shown here; Apply then still goes on to close and
+                // exit, with the settings already saved.
                 string errMsg = serviceException.Message;
+                MessageBox.Show("The service RenteTo could not be restarted: " + errMsg);
             }
         }
 
