@@ -125,7 +125,7 @@ namespace FileBackupRestoreService
 			string	full	= Path.GetFullPath(path);
 			if(!full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || full.TrimEnd(Path.DirectorySeparatorChar).Length < root.Length)
 				throw new UnauthorizedAccessException("Path is outside the root folder.");
-			return path;
+			return full;
 		}
 		private bool	iterateSelrerelDirectory(DirectoryInfo sourceFile)
 		{
@@ -228,7 +228,7 @@ namespace FileBackupRestoreService
 		{
 			string	createHlDir	= null;
 
-			createHlDir			= totalPath.Replace(Path.GetFullPath(mRestoreDir), "");
+			createHlDir			= totalPath.Replace(mRestoreDir, "");
 			return createHlDir;
 		}
 		private bool	NWMakeDirectory(string strPath)
