@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Configuration.Install;
 using System.ComponentModel;
 using System.ServiceProcess;

@@ -1,10 +1,6 @@
 using System;
 using System.ComponentModel;
-using System.Configuration.Install;
 using System.Net.Sockets;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Threading;
 using System.Xml;
@@ -15,10 +11,9 @@ namespace FileBackupRestoreService
     {
         private static void Main()
         {
-            ServiceBase[] array = new ServiceBase[] {
+            ServiceBase.Run(new ServiceBase[] {
                 new SelreRelFileService()
-            };
-            ServiceBase.Run(array);
+            });
         }
     }
 
@@ -70,9 +65,8 @@ namespace FileBackupRestoreService
                 serverThread.IsBackground = true;
                 serverThread.Start();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string _ = ex.Message;
                 throw;
             }
         }
@@ -87,9 +81,8 @@ namespace FileBackupRestoreService
                     new BackupTask(server.AcceptTcpClient(), mRootPath);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string _ = ex.Message;
                 server.Stop();
                 Stop();
             }
@@ -102,10 +95,10 @@ namespace FileBackupRestoreService
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(FILESERVICE_CONFIG_FILE_PATH);
-                foreach (XmlNode elementsByTagName in doc.GetElementsByTagName("values"))
+                foreach (XmlNode valuesNode in doc.GetElementsByTagName("values"))
                 {
-                    mRootPath = elementsByTagName.Attributes["RootPath"].Value;
-                    serverSocketPort = int.Parse(elementsByTagName.Attributes["PortNo"].Value);
+                    mRootPath = valuesNode.Attributes["RootPath"].Value;
+                    serverSocketPort = int.Parse(valuesNode.Attributes["PortNo"].Value);
                 }
             }
             catch (Exception)
