@@ -47,9 +47,9 @@ namespace FileBackupRestoreService
 						closeSocket();
 						break;
 					}
-					string[]	mArrCMDS	= parseRecvBuff(buff);
-					if(mArrCMDS != null && mArrCMDS.Length > 0)
-						handleNWCommands(mArrCMDS);
+					string[]	arrCMDS		= parseRecvBuff(buff);
+					if(arrCMDS != null && arrCMDS.Length > 0)
+						handleNWCommands(arrCMDS);
 				}
 			}
 			catch(Exception )
@@ -101,9 +101,8 @@ namespace FileBackupRestoreService
 					offset	+= nread;
 				}
 			}
-			catch(System.Exception ex)
+			catch(System.Exception )
 			{
-				string	strMsg	= ex.Message;
 				recvBuff		= null;
 			}
 			return recvBuff;
@@ -129,26 +128,26 @@ namespace FileBackupRestoreService
 		/// <summary>
 		/// handle each commnad
 		/// </summary>
-		/// <param name="mArrCMDS"></param>
-		private void	handleNWCommands(string[]	mArrCMDS)
+		/// <param name="arrCMDS"></param>
+		private void	handleNWCommands(string[]	arrCMDS)
 		{
 			try
 			{
-				switch(mArrCMDS[1])
+				switch(arrCMDS[1])
 				{
 					case CMD_CREATE_DIRECTORY:
-						createLocalDirectory(mArrCMDS[2]);	//mArrCMDS[2]: DirName to create
+						createLocalDirectory(arrCMDS[2]);	//arrCMDS[2]: DirName to create
 						break;
 
 					case CMD_CREATE_FILE:
-						createLocalFile(mArrCMDS[2], mArrCMDS[3]);	//mArrCMDS[2]: FilePath
+						createLocalFile(arrCMDS[2], arrCMDS[3]);	//arrCMDS[2]: FilePath
 						break;
 					
 					case CMD_BACKUP:
-						createSelrerelFolder(mArrCMDS);
+						createSelrerelFolder(arrCMDS);
 						break;
 
-					case CMD_RESTORE:	//mArrCMDS[2]: No use
+					case CMD_RESTORE:	//arrCMDS[2]: No use
 						new RestoreHLDirectory(mConnectedClient, mRootPathDir);
 						break;
 
@@ -164,13 +163,13 @@ namespace FileBackupRestoreService
 		/// <summary>
 		/// Prepares the backup folder; an existing folder of the same name is deleted.
 		/// </summary>
-		/// <param name="mArrCMDS"></param>
-		private void	createSelrerelFolder(string[]	mArrCMDS)
+		/// <param name="arrCMDS"></param>
+		private void	createSelrerelFolder(string[]	arrCMDS)
 		{
 			try
 			{
-				mSerialNO			= mArrCMDS[2];	//SerialNO
-				mFolderName			= mArrCMDS[3];	//HLDirName
+				mSerialNO			= arrCMDS[2];	//SerialNO
+				mFolderName			= arrCMDS[3];	//HLDirName
 				//IF RootPath not exist, create rootpath
 				DirectoryInfo di	= new DirectoryInfo(mRootPathDir);
 				if (!di.Exists)
@@ -234,14 +233,14 @@ namespace FileBackupRestoreService
 			{
 				string				filePath			= pathUnderRoot(fileName);
 				int					fileLength			= Convert.ToInt32(length);
-				FileStream			mFileStream			= System.IO.File.Create(filePath);
-				BinaryWriter		mFileStreamWriter	= new BinaryWriter(mFileStream);
+				FileStream			fileStream			= System.IO.File.Create(filePath);
+				BinaryWriter		fileStreamWriter	= new BinaryWriter(fileStream);
 				
 				byte[]				sendBuffer			= prepareCmd(CMD_SUCCESS);
 				NWSend(sendBuffer);
 				
 				Thread.Sleep(100);	//Give the opposite side time to start sending
-				copyToLocalFile(mFileStreamWriter, fileLength);
+				copyToLocalFile(fileStreamWriter, fileLength);
 			}
 			catch (Exception )
 			{

@@ -54,9 +54,9 @@ namespace FileBackupRestoreService
 					NWSend(prepareCmd(CMD_SUCCESS));
 
 					mTotalFoldersAndFilesInSelrerel	= new Hashtable();
-					DirectoryInfo	sourceFile			= new DirectoryInfo(mRestoreDir);
-					if(sourceFile.Exists)
-						bSuccess						= iterateSelrerelDirectory(sourceFile);
+					DirectoryInfo	sourceDir			= new DirectoryInfo(mRestoreDir);
+					if(sourceDir.Exists)
+						bSuccess						= iterateSelrerelDirectory(sourceDir);
 
 					if(bSuccess)						//Client에 Local Directory 내에 새로운 프로젝트 폴더를 생성한다.
 						bSuccess						= createAllDirs(mTotalFoldersAndFilesInSelrerel);
@@ -86,7 +86,7 @@ namespace FileBackupRestoreService
 				NWSend(buffer);
 			}
 		}
-	#region backup functions
+	#region restore functions
 		private string	getFoldersListUnderRootFolder(string dirPath)
 		{
 			string	strFolderPath	= "";
@@ -104,11 +104,11 @@ namespace FileBackupRestoreService
 			NWSend(prepareCmd(cmdListDir));
 			
 			byte[]		recvBuffer	= NWReceive();
-			string[]	mArrCMDS	= parseRecvBuff(recvBuffer);
+			string[]	arrCMDS		= parseRecvBuff(recvBuffer);
 
-			if(mArrCMDS[1].Equals(CMD_SELECT_DIR))
-				strFolderPath	= mArrCMDS[2];
-			else if(mArrCMDS[1].Equals(CMD_FAILED))
+			if(arrCMDS[1].Equals(CMD_SELECT_DIR))
+				strFolderPath	= arrCMDS[2];
+			else if(arrCMDS[1].Equals(CMD_FAILED))
 				strFolderPath	= "";
 			return strFolderPath;
 		}
@@ -127,21 +127,21 @@ namespace FileBackupRestoreService
 				throw new UnauthorizedAccessException("Path is outside the root folder.");
 			return full;
 		}
-		private bool	iterateSelrerelDirectory(DirectoryInfo sourceFile)
+		private bool	iterateSelrerelDirectory(DirectoryInfo sourceDir)
 		{
             bool			operationResult	= true;
             try
             {
                 FileInfo[]		sourceFiles		= null;
                 DirectoryInfo[]	sourceDirs		= null;
-                sourceFiles						= sourceFile.GetFiles("*.*");
+                sourceFiles						= sourceDir.GetFiles("*.*");
                 if(sourceFiles != null)
                 {
                     foreach(FileInfo sFile in sourceFiles)
                     {
                         mTotalFoldersAndFilesInSelrerel.Add(sFile.FullName, CMD_ISFILE);
                     }
-                    sourceDirs					= sourceFile.GetDirectories();
+                    sourceDirs					= sourceDir.GetDirectories();
                     foreach(DirectoryInfo sDir in sourceDirs)
                     {
 						mTotalFoldersAndFilesInSelrerel.Add(sDir.FullName, CMD_ISDIRECTORY);
@@ -155,14 +155,14 @@ namespace FileBackupRestoreService
             }
             return operationResult;
 		}
-		private bool	createAllDirs(Hashtable mTable)
+		private bool	createAllDirs(Hashtable table)
 		{
             bool		bSuccess			= true;
             try
             {
 				string	key;
 				string	value;
-				foreach(DictionaryEntry dictionaryEntry in mTable)
+				foreach(DictionaryEntry dictionaryEntry in table)
 				{
 					key							= (string) dictionaryEntry.Key;
 					value						= (string) dictionaryEntry.Value;
@@ -180,7 +180,7 @@ namespace FileBackupRestoreService
             return bSuccess;
 		}
 
-		private bool	createAndCopyAllFiles(Hashtable mTable)
+		private bool	createAndCopyAllFiles(Hashtable table)
 		{
             bool	bSuccess					= true;
             try
@@ -188,7 +188,7 @@ namespace FileBackupRestoreService
 				string		key;
 				string		value;
 
-				foreach(DictionaryEntry dictionaryEntry in mTable)
+				foreach(DictionaryEntry dictionaryEntry in table)
 				{
 					key							= (string) dictionaryEntry.Key;
 					value						= (string) dictionaryEntry.Value;
@@ -200,17 +200,17 @@ namespace FileBackupRestoreService
 						bSuccess				= NWCreateFile(key, br.BaseStream.Length);	//length == br.BaseStream.Length
 						if(bSuccess == true)
 						{
-							byte[]	mBuffer							= new byte[5120];
+							byte[]	buffer							= new byte[5120];
 							int		nread;
 							
 							//SelrerelDir File을 5120씩 떼어내어 buff 보낸다.
-							while((nread = br.Read(mBuffer, 0,  mBuffer.Length)) > 0)
+							while((nread = br.Read(buffer, 0,  buffer.Length)) > 0)
 							{
-								NWSend(mBuffer.Take(nread).ToArray());
+								NWSend(buffer.Take(nread).ToArray());
 							}
 							byte[]			recvBuffer	= NWReceive();
-							string[]		mArrCMDS	= parseRecvBuff(recvBuffer);
-							if(mArrCMDS[1].Equals(CMD_CLOSE_FILE))
+							string[]		arrCMDS		= parseRecvBuff(recvBuffer);
+							if(arrCMDS[1].Equals(CMD_CLOSE_FILE))
 								br.Close();
 						}
 						br.Close();
@@ -242,8 +242,8 @@ namespace FileBackupRestoreService
 				NWSend(prepareCmd(strCmd));
 				
 				byte[]		recvBuffer	= NWReceive();
-				string[]	mArrCMDS	= parseRecvBuff(recvBuffer);
-				if(mArrCMDS[1] == CMD_SUCCESS)
+				string[]	arrCMDS		= parseRecvBuff(recvBuffer);
+				if(arrCMDS[1] == CMD_SUCCESS)
 					result	= true;
 	 
 			}
@@ -270,8 +270,8 @@ namespace FileBackupRestoreService
 				NWSend(prepareCmd(strCmd));
 				
 				byte[]		recvBuffer	= NWReceive();
-				string[]	mArrCMDS	= parseRecvBuff(recvBuffer);
-				if(mArrCMDS[1] == CMD_SUCCESS)
+				string[]	arrCMDS		= parseRecvBuff(recvBuffer);
+				if(arrCMDS[1] == CMD_SUCCESS)
 					result	= true;
 
 			}
