@@ -176,7 +176,7 @@ namespace FileBackupRestoreConfiguration
             foreach (XmlNode configValue in configValuesList)
             {
                 configValue.Attributes["RootPath"].Value = strSelectedRootFolder;
-                configValue.Attributes["PortNo"].Value = strPortNo.ToString();
+                configValue.Attributes["PortNo"].Value = strPortNo;
             }
             
             doc.Save(FILESERVICE_CONFIG_FILE_PATH);
