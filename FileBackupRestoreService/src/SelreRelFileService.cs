@@ -57,18 +57,11 @@ namespace FileBackupRestoreService
 
         private void startServer()
         {
-            try
-            {
-                readConfigFile();
-                server = new TcpListener(serverSocketPort);
-                serverThread = new Thread(startAcceptClient);
-                serverThread.IsBackground = true;
-                serverThread.Start();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            readConfigFile();
+            server = new TcpListener(serverSocketPort);
+            serverThread = new Thread(startAcceptClient);
+            serverThread.IsBackground = true;
+            serverThread.Start();
         }
 
         private void startAcceptClient()
